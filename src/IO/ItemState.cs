@@ -1,0 +1,11 @@
+namespace CitiesXL.Content.Packages
+{
+    public enum ItemState
+    {
+        New,
+        Unchanged,
+        Changed,
+        Deleted,
+        Detached,
+    }
+}

@@ -1,0 +1,432 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Text;
+using Lannevan.Cryptography;
+using Lannevan.IO;
+
+namespace CitiesXL.Content.Packages {
+    public class PackageAnalyzer {
+        public string PackageFileName {
+            get {
+                return m_PackageFileName;
+            }
+            set {
+                m_PackageFileName = value;
+            }
+        }
+        private string m_PackageFileName;
+
+        public bool EnableReport {
+            get {
+                return m_EnableReport;
+            }
+            set {
+                m_EnableReport = value;
+            }
+        }
+        private bool m_EnableReport = true;
+
+        public bool EnableTrace {
+            get {
+                return m_EnableTrace;
+            }
+            set {
+                m_EnableTrace = value;
+            }
+        }
+        private bool m_EnableTrace;
+
+        public bool? IsValid {
+            get {
+                return m_IsValid;
+            }
+            private set {
+                m_IsValid = value;
+            }
+        }
+        private bool? m_IsValid;
+
+        public TextWriter ReportOutput {
+            get {
+                return m_ReportOutput;
+            }
+            set {
+                m_ReportOutput = value;
+            }
+        }
+        private TextWriter m_ReportOutput;
+
+        public void Run() {
+            if (String.IsNullOrEmpty(PackageFileName)) throw new System.InvalidOperationException("PackageFileName property is not set.");
+            System.IO.FileInfo packFile = new System.IO.FileInfo(PackageFileName);
+            if (!packFile.Exists) throw new System.IO.FileNotFoundException("PackageFileName cannot be found.", PackageFileName);
+            if (ReportOutput == null) ReportOutput = new System.IO.StringWriter();
+            TextWriter report = ReportOutput;
+
+            bool enableTraceAndReport = EnableTrace && EnableReport;
+
+            Reset();
+
+            using (Stream packStream = packFile.OpenRead()) {
+                if (EnableReport) {
+                    report.WriteLine("Cities XL Package Analysis Report");
+                    report.WriteLine("DateTime (UTC): {0}", DateTime.UtcNow);
+                    report.WriteLine("FileName: {0}", packFile.FullName);
+                    report.WriteLine("Length: {0:N0}", packFile.Length);
+                }
+
+                SHA1Managed sha1 = new SHA1Managed();
+                BinaryReader reader = new BinaryReader(packStream);
+                Encoding encodingAscii = Encoding.GetEncoding("Windows-1252");
+                byte[] buffer = new byte[0x8000];
+                byte[] hash = new byte[20];
+
+                if (enableTraceAndReport) report.WriteLine("Checking Header ...");
+                Int32 headerValue = reader.ReadInt32();
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8}", "Header", headerValue);
+                if (headerValue != 0x4B50434D) {
+                    if (EnableReport) report.WriteLine("Invalid file header detected. Value: {0:X8}, Expected Value: {1:X8}", headerValue, 0x4B50434D);
+                    IsValid = false;
+                    return;
+                }
+
+                if (enableTraceAndReport) report.WriteLine("Reading Major Version ...");
+                long offset = packStream.Position;
+                Int16 value = reader.ReadInt16();
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Major", value);
+                if (value != 3) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected value found for major version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 3, offset);
+                } else if (value < 0) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for major version. Value: {0}, Offset: {1}", value, offset);
+                } else if (value > 100 && EnableReport) {
+                    report.WriteLine("Warning: Unexpected high value found for major version. Value: {0}, Offset: {1}", value, offset);
+                }
+
+                if (enableTraceAndReport) report.WriteLine("Reading Minor Version ...");
+                offset = packStream.Position;
+                value = reader.ReadInt16();
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Minor", value);
+                if (value != 0) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected value found for minor version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 0, offset);
+                } else if (value < 0) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for minor version. Value: {0}, Offset: {1}", value, offset);
+                } else if (value > 100 && EnableReport) {
+                    report.WriteLine("Warning: Unexpected high value found for minor version. Value: {0}, Offset: {1}", value, offset);
+                }
+
+                if (enableTraceAndReport) report.WriteLine("Reading Build Version ...");
+                offset = packStream.Position;
+                value = reader.ReadInt16();
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Build", value);
+                if (value < 0) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for build version. Value: {0}, Offset: {1}", value, offset);
+                } else if (value > 10000 && EnableReport) {
+                    report.WriteLine("Warning: Unexpected high value found for build version. Value: {0}, Offset: {1}", value, offset);
+                }
+
+                if (enableTraceAndReport) report.WriteLine("Reading Revision ...");
+                offset = packStream.Position;
+                value = reader.ReadInt16();
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Revision", value);
+                if (value < 0) {
+                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for revision. Value: {0}, Offset: {1}", value, offset);
+                } else if (value > 10000 && EnableReport) {
+                    report.WriteLine("Warning: Unexpected high value found for revision. Value: {0}, Offset: {1}", value, offset);
+                }
+
+                if (enableTraceAndReport) report.WriteLine("Reading Hash ...");
+                offset = packStream.Position;
+                if (reader.Read(hash, 0, 20) != 20) {
+                    if (EnableReport) report.WriteLine("Error: Unexpected and of file.");
+                    return;
+                }
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Hash", ByteUtility.ToString(hash));
+
+                if (enableTraceAndReport) report.WriteLine("Checking Hash ...");
+                packStream.Position = 48;
+                sha1.ComputeHash(packStream);
+                if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Calculated Hash", ByteUtility.ToString(sha1.Hash));
+                packStream.Position = 32;
+
+                if (enableTraceAndReport) report.WriteLine("Reading Index Offset ...");
+                offset = packStream.Position;
+                headerValue = reader.ReadInt32();
+                Int32 indexOffset = headerValue;
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", "IndexOffset", headerValue);
+                if (headerValue < 0) {
+                    if (EnableReport) report.WriteLine("Error: IndexOffset is negative. Value: {0:X8} {0}, Offset: {1}", headerValue, offset);
+                    IsValid = false;
+                    return;
+                } else if (headerValue > packStream.Length) {
+                    if (EnableReport) report.WriteLine("Error: IndexOffset is behind end of file. Value: {0:X8} {0}, LengthOfFile: {2}, Offset: {1}", headerValue, offset, packStream.Length);
+                    IsValid = false;
+                    return;
+                }
+
+                string acronym = "EntryCount";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                offset = packStream.Position;
+                headerValue = reader.ReadInt32();
+                Int32 entryCount = headerValue;
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (headerValue < 0) {
+                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    IsValid = false;
+                    return;
+                } else if (headerValue > packStream.Length) {
+                    if (EnableReport) report.WriteLine("Error: {0} is invalid. Offset + Length is behind end of file. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    IsValid = false;
+                    return;
+                }
+
+                acronym = "IndexLength";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                offset = packStream.Position;
+                headerValue = reader.ReadInt32();
+                Int32 indexLength = headerValue;
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (headerValue < 0) {
+                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    IsValid = false;
+                    return;
+                } else if (headerValue != 0 && EnableReport) {
+                    report.WriteLine("Info: {0} contains non-zero value. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                }
+
+                acronym = "Unknown Int32";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                offset = packStream.Position;
+                headerValue = reader.ReadInt32();
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (headerValue < 0) {
+                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    IsValid = false;
+                    return;
+                } else if (headerValue != 0 && EnableReport) {
+                    report.WriteLine("Warning: {0} is unexpected. Value: {2:X8} {2}, Expected Value: {3}, Offset: {1}", acronym, offset, headerValue, 0);
+                }
+
+                if (indexLength == 0) indexLength = (int)packStream.Length - indexOffset;
+                long maximumEntryLengthArg = packStream.Length - 48 - indexLength;
+
+                if (enableTraceAndReport) report.WriteLine("Reading Index ...");
+                packStream.Position = indexOffset;
+                byte[] buffer2 = new byte[indexLength];
+                packStream.Read(buffer2, 0, indexLength);
+                if (enableTraceAndReport) report.WriteLine("Decrypting ...");
+                RC4.ProcessBytes(buffer2, PackageUtility.DefaultEncryptionKey);
+                MemoryStream indexStream = new MemoryStream(buffer2);
+                BinaryReader indexReader = new BinaryReader(indexStream);
+                for (int entryIndex = 0; entryIndex < entryCount; entryIndex++) {
+                    if (enableTraceAndReport) report.WriteLine("Reading Entry {0} of {1} ...", entryIndex + 1, entryCount);
+
+                    acronym = "EntryLength";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    long indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    headerValue = indexReader.ReadInt32();
+                    Int32 entryLength = headerValue;
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (headerValue < 0) {
+                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                        return;
+                    } else if (headerValue > maximumEntryLengthArg && EnableReport) {
+                        report.WriteLine("Error: {0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    }
+
+                    acronym = "EntryLengthUnpacked";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    headerValue = indexReader.ReadInt32();
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (headerValue < 0) {
+                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                        return;
+                    }
+
+                    acronym = "EntryOffset";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    headerValue = indexReader.ReadInt32();
+                    Int32 entryOffset = headerValue;
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (headerValue < 0) {
+                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                    } else if (headerValue == 0) {
+                        if (EnableReport) report.WriteLine("Info: {0} is zero. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    } else if (headerValue < 48) {
+                        if (EnableReport) report.WriteLine("Error: {0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                    } else if (headerValue > indexOffset) {
+                        if (EnableReport) report.WriteLine("Warning: {0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    } else if (headerValue > indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
+                        report.WriteLine("Warning: {0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    }
+
+                    acronym = "Entry Hash";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    if (indexReader.Read(hash, 0, 20) != 20) {
+                        if (EnableReport) report.WriteLine("Error: Unexpected and of file.");
+                        IsValid = false;
+                        return;
+                    }
+                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", acronym, ByteUtility.ToString(hash));
+
+                    acronym = "EntryFlags";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    headerValue = indexReader.ReadInt32();
+                    Int32 options = headerValue;
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if ((headerValue & ~257) != 0 && EnableReport) report.WriteLine("Warning: {0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    if (entryOffset == 0 && (options & 1) == 0 && EnableReport) report.WriteLine("Warning: Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
+
+                    acronym = "EntryNameLength";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    headerValue = indexReader.ReadInt32();
+                    Int32 entryNameLength = headerValue;
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (headerValue < 0) {
+                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                    }
+
+                    acronym = "EntryName";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                    indexOffset2 = indexStream.Position;
+                    offset = indexOffset + indexStream.Position;
+                    indexReader.Read(buffer, 0, entryNameLength);
+                    string entryName = encodingAscii.GetString(buffer, 0, entryNameLength - 1);
+                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", acronym, entryName);
+
+                    if (indexOffset != 0 && (options & 1) == 0) {
+                        if (enableTraceAndReport) report.WriteLine("Checking Entry Hash ...");
+                        packStream.Position = entryOffset;
+                        try {
+                            if ((options & 256) != 0) {
+                                packStream.Position += 2;
+                                using (PartialStream partialStream = new PartialStream((Stream)packStream, entryLength)) {
+                                    using (DeflateStream deflateStream = new DeflateStream((Stream)partialStream, CompressionMode.Decompress)) {
+                                        sha1.ComputeHash(deflateStream);
+                                    }
+                                }
+                            } else {
+                                using (PartialStream partialStream = new PartialStream((Stream)packStream, entryLength)) {
+                                    sha1.ComputeHash(partialStream);
+                                }
+                            }
+                            if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Calculated Hash", ByteUtility.ToString(sha1.Hash));
+                            if (!ByteUtility.Equals(sha1.Hash, hash) && EnableReport) {
+                                report.WriteLine("Warning: Calculated hash and expected hash are not equal.");
+                            }
+                        } catch (Exception ex) {
+                            WriteError(ex, "Could not check hash and/or deflate date. Details: " + ex.Message);
+                            IsValid = false;
+                        }
+                    }
+                } // for (entryIndex)
+
+                if (IsValid == null) IsValid = true;
+                if (IsValid.Value) {
+                    if (EnableReport) report.WriteLine("Package is considered valid.");
+                } else if (IsValid.Value == false && EnableReport) {
+                    report.WriteLine("Package is considered invalid.");
+                }
+
+                if (EnableReport) report.WriteLine("Analysis completed. Errors = {0}, Warnings = {1}", ErrorCount, WarningCount);
+            } // using (packStream)
+        }
+
+        private void Reset() {
+            IsValid = null;
+            WarningCount = 0;
+            ErrorCount = 0;
+        }
+
+        private void WriteWarning(string format, params object[] args) {
+            WriteWarning(String.Format(format, args));
+        }
+
+        private void WriteWarning(string message) {
+            WarningCount++;
+            ReportOutput.WriteLine("Warning: " + message);
+        }
+
+        private void WriteError(string format, params object[] args) {
+            WriteError(String.Format(format, args));
+        }
+
+        private void WriteError(string message) {
+            ErrorCount++;
+            ReportOutput.WriteLine("Error: " + message);
+        }
+
+        private void WriteError(Exception exception) {
+            WriteError(exception, exception.Message);
+        }
+
+        private void WriteError(Exception exception, string format, params object[] args) {
+            WriteError(exception, String.Format(format, args));
+        }
+
+        private void WriteError(Exception exception, string message) {
+            ErrorCount++;
+            ReportOutput.WriteLine("Error: " + message);
+            if (EnableExceptionDetails) ReportOutput.WriteLine(exception.ToString());
+        }
+
+        public bool EnableExceptionDetails {
+            get {
+                return m_EnableExceptionDetails;
+            }
+            set {
+                m_EnableExceptionDetails = value;
+            }
+        }
+        private bool m_EnableExceptionDetails;
+
+        public bool HasWarnings {
+            get {
+                return m_WarningCount > 0;
+            }
+        }
+
+        public int WarningCount {
+            get {
+                return m_WarningCount;
+            }
+            private set {
+                m_WarningCount = value;
+            }
+        }
+        private int m_WarningCount;
+
+        public bool HasErrors {
+            get {
+                return m_ErrorCount > 0;
+            }
+        }
+
+        public int ErrorCount {
+            get {
+                return m_ErrorCount;
+            }
+            private set {
+                m_ErrorCount = value;
+            }
+        }
+        private int m_ErrorCount;
+    }
+}
