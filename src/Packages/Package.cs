@@ -468,6 +468,7 @@ namespace CitiesXL.Content.Packages
                             break;
                         default:
                             entry.CommitChanges();
+                            entry.DataCurrent.PackageFileName = fileName;
                             break;
                     }
                 }

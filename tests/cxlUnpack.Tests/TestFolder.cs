@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CitiesXL.Content.Packages;
 
 namespace cxlUnpack.Tests
 {
@@ -25,6 +26,23 @@ namespace cxlUnpack.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             File.WriteAllText(fileName, text);
             return fileName;
+        }
+
+        /// <summary>Writes the texts to files and saves them as the entries of a new package.</summary>
+        public string Package(string packageName, params (string Name, string Text, bool Compressed)[] entries)
+        {
+            Package package = new Package();
+            foreach (var item in entries)
+            {
+                PackageEntry entry = new PackageEntry();
+                entry.SetFile(Write("in/" + packageName + "/" + item.Name, item.Text), item.Name);
+                entry.IsCompressed = item.Compressed;
+                package.Entries.Add(entry);
+            }
+            string packageFileName = PathOf(packageName);
+            Directory.CreateDirectory(Path.GetDirectoryName(packageFileName));
+            package.SaveAs(packageFileName);
+            return packageFileName;
         }
 
         public void Dispose()
