@@ -54,6 +54,8 @@ namespace CitiesXL.Content.Files
                 if (value != m_PreferPackagedFiles)
                 {
                     m_PreferPackagedFiles = value;
+                    VirtualFileSystemEntryComparer comparer = m_Comparer as VirtualFileSystemEntryComparer;
+                    if (comparer != null) comparer.PreferPackagedFiles = value;
                     Clear();
                 }
             }
@@ -90,7 +92,7 @@ namespace CitiesXL.Content.Files
             DirectoryInfo di = new DirectoryInfo(GameRootDirectoryName);
             FileInfo[] files = di.GetFiles("*", SearchOption.AllDirectories);
             string root = Path.GetFullPath(GameRootDirectoryName);
-            if (root.EndsWith(@"\")) root = root.Substring(0, root.Length - 1);
+            if (root.EndsWith(Path.DirectorySeparatorChar.ToString())) root = root.Substring(0, root.Length - 1);
 
             foreach (FileInfo fi in files)
             {
@@ -165,6 +167,7 @@ namespace CitiesXL.Content.Files
         {
             if (fullName == null) throw new ArgumentNullException("fullName");
             if (fullName.Length == 0) throw new ArgumentException("Argument cannot be an empty string.", "fullName");
+            EnsureInitialized();
             fullName = fullName.Replace('\\', '/');
             return m_EntryTable.TryGetValue(fullName, out entry);
         }
@@ -173,6 +176,7 @@ namespace CitiesXL.Content.Files
         {
             if (fullName == null) throw new ArgumentNullException("fullName");
             if (fullName.Length == 0) throw new ArgumentException("Argument cannot be an empty string.", "fullName");
+            EnsureInitialized();
             fullName = fullName.Replace('\\', '/');
             return m_EntryTable.ContainsKey(fullName);
         }
@@ -181,6 +185,7 @@ namespace CitiesXL.Content.Files
         {
             if (fullName == null) throw new ArgumentNullException("fullName");
             if (fullName.Length == 0) throw new ArgumentException("Argument cannot be an empty string.", "fullName");
+            EnsureInitialized();
             fullName = fullName.Replace('\\', '/');
 
             VirtualFileSystemEntry entry;
@@ -310,6 +315,7 @@ namespace CitiesXL.Content.Files
 
         public IEnumerable<VirtualFileSystemEntry> GetEntries(string path, string extension)
         {
+            EnsureInitialized();
             path = VirtualPath.Normalize(path);
             // Simple asterisk-only filter
             extension = extension.Replace(".", @"\.");
@@ -359,7 +365,8 @@ namespace CitiesXL.Content.Files
                 string directoryPath = file.DirectoryName;
                 if (!directoryPath.StartsWith(directoryNamePrefix)) continue;
                 if (directoryPath.Length == 0) continue;
-                if (directoryPath.IndexOf('/', directoryNamePrefix.Length + 1) > -1) continue;
+                int childEnd = directoryPath.IndexOf('/', directoryNamePrefix.Length + 1);
+                if (childEnd > -1) directoryPath = directoryPath.Substring(0, childEnd);
                 if (directories.ContainsKey(directoryPath)) continue;
 
                 VirtualDirectory newDir = new VirtualDirectory();

@@ -85,7 +85,7 @@ namespace CitiesXL.Content.Files
       {
         using( var stream = File.Create(fileName) )
         {
-          var buffer = new byte[Math.Min(4 * 1024 * 1024, s1.Length)];
+          var buffer = new byte[Math.Min(4 * 1024 * 1024, Length)];
 
 
           while( true )
