@@ -97,11 +97,11 @@ namespace CitiesXL.Content.Packages {
                 Int16 value = reader.ReadInt16();
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Major", value);
                 if (value != 3) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected value found for major version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 3, offset);
+                    if (EnableReport) WriteWarning("Unexpected value found for major version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 3, offset);
                 } else if (value < 0) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for major version. Value: {0}, Offset: {1}", value, offset);
+                    if (EnableReport) WriteWarning("Unexpected negative value found for major version. Value: {0}, Offset: {1}", value, offset);
                 } else if (value > 100 && EnableReport) {
-                    report.WriteLine("Warning: Unexpected high value found for major version. Value: {0}, Offset: {1}", value, offset);
+                    WriteWarning("Unexpected high value found for major version. Value: {0}, Offset: {1}", value, offset);
                 }
 
                 if (enableTraceAndReport) report.WriteLine("Reading Minor Version ...");
@@ -109,11 +109,11 @@ namespace CitiesXL.Content.Packages {
                 value = reader.ReadInt16();
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Minor", value);
                 if (value != 0) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected value found for minor version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 0, offset);
+                    if (EnableReport) WriteWarning("Unexpected value found for minor version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 0, offset);
                 } else if (value < 0) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for minor version. Value: {0}, Offset: {1}", value, offset);
+                    if (EnableReport) WriteWarning("Unexpected negative value found for minor version. Value: {0}, Offset: {1}", value, offset);
                 } else if (value > 100 && EnableReport) {
-                    report.WriteLine("Warning: Unexpected high value found for minor version. Value: {0}, Offset: {1}", value, offset);
+                    WriteWarning("Unexpected high value found for minor version. Value: {0}, Offset: {1}", value, offset);
                 }
 
                 if (enableTraceAndReport) report.WriteLine("Reading Build Version ...");
@@ -121,9 +121,9 @@ namespace CitiesXL.Content.Packages {
                 value = reader.ReadInt16();
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Build", value);
                 if (value < 0) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for build version. Value: {0}, Offset: {1}", value, offset);
+                    if (EnableReport) WriteWarning("Unexpected negative value found for build version. Value: {0}, Offset: {1}", value, offset);
                 } else if (value > 10000 && EnableReport) {
-                    report.WriteLine("Warning: Unexpected high value found for build version. Value: {0}, Offset: {1}", value, offset);
+                    WriteWarning("Unexpected high value found for build version. Value: {0}, Offset: {1}", value, offset);
                 }
 
                 if (enableTraceAndReport) report.WriteLine("Reading Revision ...");
@@ -131,15 +131,15 @@ namespace CitiesXL.Content.Packages {
                 value = reader.ReadInt16();
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Revision", value);
                 if (value < 0) {
-                    if (EnableReport) report.WriteLine("Warning: Unexpected negative value found for revision. Value: {0}, Offset: {1}", value, offset);
+                    if (EnableReport) WriteWarning("Unexpected negative value found for revision. Value: {0}, Offset: {1}", value, offset);
                 } else if (value > 10000 && EnableReport) {
-                    report.WriteLine("Warning: Unexpected high value found for revision. Value: {0}, Offset: {1}", value, offset);
+                    WriteWarning("Unexpected high value found for revision. Value: {0}, Offset: {1}", value, offset);
                 }
 
                 if (enableTraceAndReport) report.WriteLine("Reading Hash ...");
                 offset = packStream.Position;
                 if (reader.Read(hash, 0, 20) != 20) {
-                    if (EnableReport) report.WriteLine("Error: Unexpected and of file.");
+                    if (EnableReport) WriteError("Unexpected and of file.");
                     return;
                 }
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Hash", ByteUtility.ToString(hash));
@@ -156,11 +156,11 @@ namespace CitiesXL.Content.Packages {
                 Int32 indexOffset = headerValue;
                 if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", "IndexOffset", headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) report.WriteLine("Error: IndexOffset is negative. Value: {0:X8} {0}, Offset: {1}", headerValue, offset);
+                    if (EnableReport) WriteError("IndexOffset is negative. Value: {0:X8} {0}, Offset: {1}", headerValue, offset);
                     IsValid = false;
                     return;
                 } else if (headerValue > packStream.Length) {
-                    if (EnableReport) report.WriteLine("Error: IndexOffset is behind end of file. Value: {0:X8} {0}, LengthOfFile: {2}, Offset: {1}", headerValue, offset, packStream.Length);
+                    if (EnableReport) WriteError("IndexOffset is behind end of file. Value: {0:X8} {0}, LengthOfFile: {2}, Offset: {1}", headerValue, offset, packStream.Length);
                     IsValid = false;
                     return;
                 }
@@ -172,11 +172,11 @@ namespace CitiesXL.Content.Packages {
                 Int32 entryCount = headerValue;
                 if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue > packStream.Length) {
-                    if (EnableReport) report.WriteLine("Error: {0} is invalid. Offset + Length is behind end of file. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is invalid. Offset + Length is behind end of file. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
                     IsValid = false;
                     return;
                 }
@@ -188,7 +188,7 @@ namespace CitiesXL.Content.Packages {
                 Int32 indexLength = headerValue;
                 if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue != 0 && EnableReport) {
@@ -201,11 +201,11 @@ namespace CitiesXL.Content.Packages {
                 headerValue = reader.ReadInt32();
                 if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue != 0 && EnableReport) {
-                    report.WriteLine("Warning: {0} is unexpected. Value: {2:X8} {2}, Expected Value: {3}, Offset: {1}", acronym, offset, headerValue, 0);
+                    WriteWarning("{0} is unexpected. Value: {2:X8} {2}, Expected Value: {3}, Offset: {1}", acronym, offset, headerValue, 0);
                 }
 
                 if (indexLength == 0) indexLength = (int)packStream.Length - indexOffset;
@@ -230,11 +230,11 @@ namespace CitiesXL.Content.Packages {
                     Int32 entryLength = headerValue;
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                         return;
                     } else if (headerValue > maximumEntryLengthArg && EnableReport) {
-                        report.WriteLine("Error: {0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        WriteError("{0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                     }
 
                     acronym = "EntryLengthUnpacked";
@@ -244,7 +244,7 @@ namespace CitiesXL.Content.Packages {
                     headerValue = indexReader.ReadInt32();
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                         return;
                     }
@@ -257,17 +257,17 @@ namespace CitiesXL.Content.Packages {
                     Int32 entryOffset = headerValue;
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                     } else if (headerValue == 0) {
                         if (EnableReport) report.WriteLine("Info: {0} is zero. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                     } else if (headerValue < 48) {
-                        if (EnableReport) report.WriteLine("Error: {0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                     } else if (headerValue > indexOffset) {
-                        if (EnableReport) report.WriteLine("Warning: {0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteWarning("{0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                     } else if (headerValue > indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
-                        report.WriteLine("Warning: {0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        WriteWarning("{0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                     }
 
                     acronym = "Entry Hash";
@@ -275,7 +275,7 @@ namespace CitiesXL.Content.Packages {
                     indexOffset2 = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     if (indexReader.Read(hash, 0, 20) != 20) {
-                        if (EnableReport) report.WriteLine("Error: Unexpected and of file.");
+                        if (EnableReport) WriteError("Unexpected and of file.");
                         IsValid = false;
                         return;
                     }
@@ -288,8 +288,8 @@ namespace CitiesXL.Content.Packages {
                     headerValue = indexReader.ReadInt32();
                     Int32 options = headerValue;
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
-                    if ((headerValue & ~257) != 0 && EnableReport) report.WriteLine("Warning: {0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
-                    if (entryOffset == 0 && (options & 1) == 0 && EnableReport) report.WriteLine("Warning: Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
+                    if ((headerValue & ~257) != 0 && EnableReport) WriteWarning("{0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    if (entryOffset == 0 && (options & 1) == 0 && EnableReport) WriteWarning("Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
 
                     acronym = "EntryNameLength";
                     if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
@@ -299,7 +299,7 @@ namespace CitiesXL.Content.Packages {
                     Int32 entryNameLength = headerValue;
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) report.WriteLine("Error: {0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                     }
 
@@ -329,7 +329,7 @@ namespace CitiesXL.Content.Packages {
                             }
                             if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Calculated Hash", ByteUtility.ToString(sha1.Hash));
                             if (!ByteUtility.Equals(sha1.Hash, hash) && EnableReport) {
-                                report.WriteLine("Warning: Calculated hash and expected hash are not equal.");
+                                WriteWarning("Calculated hash and expected hash are not equal.");
                             }
                         } catch (Exception ex) {
                             WriteError(ex, "Could not check hash and/or deflate date. Details: " + ex.Message);
