@@ -18,6 +18,7 @@ namespace Lannevan.IO
 				throw new ArgumentNullException("stream");
 
 			m_BaseStream = stream;
+			m_Offset = initialOffset;
 		}
 
 		private Stream m_BaseStream;

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 
@@ -20,22 +21,27 @@ namespace Lannevan.Diagnostics {
 
 		public override void Write(char value) {
 			string category = Category;
+			Debug.Write(value.ToString(), category);
 		}
 
 		public override void Write(string value) {
 			string category = Category;
+			Debug.Write(value, category);
 		}
 
 		public override void WriteLine(string value) {
 			string category = Category;
+			Debug.WriteLine(value, category);
 		}
 
 		public override void WriteLine(string format, params object[] arg) {
 			string category = Category;
+			Debug.WriteLine(string.Format(format, arg), category);
 		}
 
 		public override void WriteLine() {
 			string category = Category;
+			Debug.WriteLine(string.Empty, category);
 		}
 	}
 }
