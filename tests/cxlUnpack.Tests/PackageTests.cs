@@ -105,6 +105,16 @@ namespace cxlUnpack.Tests
         }
 
         [Fact]
+        public void ExtractToDirectory_writes_one_entry_below_the_folder()
+        {
+            PackageUtility.ExtractToDirectory(m_PackageFileName + "::data/readme.txt", m_Folder.PathOf("out"));
+
+            Assert.Equal(new[] { m_Folder.PathOf("out/data/readme.txt") }, Directory.GetFiles(m_Folder.PathOf("out"), "*", SearchOption.AllDirectories));
+            Assert.Equal("plain readme text", File.ReadAllText(m_Folder.PathOf("out/data/readme.txt")));
+            Assert.Throws<ApplicationException>(() => PackageUtility.ExtractToDirectory(m_PackageFileName + "::data/missing.txt", m_Folder.PathOf("out")));
+        }
+
+        [Fact]
         public void Entry_names_leading_outside_and_files_that_are_no_package_are_refused()
         {
             string packageFileName = m_Folder.Package("evil.pak", ("../x", "outside", true));
