@@ -41,12 +41,15 @@ namespace cxlUnpack.Tests
         {
             VirtualFileSystem vfs = new VirtualFileSystem(m_Game);
             Assert.Equal(m_Folder.PathOf("game/data/readme.txt"), vfs.Files["data/readme.txt"].QualifiedFullName);
+            Assert.NotNull(vfs.RootDirectory);
 
             vfs.PreferPackagedFiles = true;
 
             Assert.Equal(m_Patch + "::data/readme.txt", vfs.GetEntry("data/readme.txt").QualifiedFullName);
             Assert.Equal(m_Patch + "::data/readme.txt", vfs.Files["data/readme.txt"].QualifiedFullName);
             Assert.Equal(3, vfs.Files["data/readme.txt"].Entries.Count);
+            VirtualDirectory data = vfs.RootDirectory.Directories.Single(directory => directory.Name == "data");
+            Assert.Equal(m_Patch + "::data/readme.txt", data.Files["data/readme.txt"].QualifiedFullName);
         }
 
         [Fact]

@@ -67,6 +67,7 @@ namespace CitiesXL.Content.Files
             m_EntryTable.Clear();
             m_EntryList.Clear();
             m_Files = null;
+            m_HierarchyInitialized = false;
         }
 
         public void Initialize()
