@@ -145,10 +145,10 @@ namespace CitiesXL.Content.Files
 			if (directoryName == null)
 				throw new ArgumentNullException("directoryName");
 
-			directoryName = directoryName.Trim().Trim(new char[] { '\\' });
+			directoryName = VirtualPath.Normalize(directoryName).Trim().Trim(new char[] { '/' });
 			
 			if (directoryName.Length == 0)
-				directoryName = "\\";
+				directoryName = "/";
 
 			return new VirtualDirectory()
 			{

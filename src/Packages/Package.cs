@@ -440,7 +440,7 @@ namespace CitiesXL.Content.Packages
                 }
                 catch
                 {
-                    if (File.Exists(fileNameTemp))
+                    if (File.Exists(fileNameTemp) && File.Exists(fileName))
                         File.Delete(fileNameTemp);
                     throw;
                 }

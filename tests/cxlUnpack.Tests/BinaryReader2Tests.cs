@@ -16,5 +16,21 @@ namespace cxlUnpack.Tests
             Assert.Equal(100, reader.OffsetBefore);
             Assert.Throws<EndOfStreamException>(() => reader.ReadInt32());
         }
+
+        private class OneByteStream : MemoryStream
+        {
+            public OneByteStream(byte[] bytes) : base(bytes) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, System.Math.Min(count, 1));
+            }
+        }
+
+        [Fact]
+        public void Values_are_read_whole_from_a_stream_that_returns_one_byte_at_a_time()
+        {
+            Assert.Equal(513, new BinaryReader2(new OneByteStream(new byte[] { 1, 2, 0, 0 })).ReadInt32());
+        }
     }
 }

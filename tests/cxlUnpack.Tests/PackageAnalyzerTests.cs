@@ -40,9 +40,9 @@ namespace cxlUnpack.Tests
             PackageAnalyzer analyzer = Analyze(m_Bytes);
 
             Assert.True(analyzer.IsValid);
-            Assert.Equal(1, analyzer.WarningCount);
+            Assert.Equal(2, analyzer.WarningCount);
             Assert.Contains("Warning: Calculated hash and expected hash are not equal.", analyzer.ReportOutput.ToString());
-            Assert.EndsWith("Analysis completed. Errors = 0, Warnings = 1" + Environment.NewLine, analyzer.ReportOutput.ToString());
+            Assert.EndsWith("Analysis completed. Errors = 0, Warnings = 2" + Environment.NewLine, analyzer.ReportOutput.ToString());
         }
 
         [Fact]
@@ -60,9 +60,9 @@ namespace cxlUnpack.Tests
 
             Assert.False(analyzer.IsValid);
             Assert.Equal(1, analyzer.ErrorCount);
-            Assert.Equal(1, analyzer.WarningCount);
+            Assert.Equal(2, analyzer.WarningCount);
             Assert.Contains("Error: EntryOffset has an impossible value outside data range.", analyzer.ReportOutput.ToString());
-            Assert.EndsWith("Analysis completed. Errors = 1, Warnings = 1" + Environment.NewLine, analyzer.ReportOutput.ToString());
+            Assert.EndsWith("Analysis completed. Errors = 1, Warnings = 2" + Environment.NewLine, analyzer.ReportOutput.ToString());
         }
 
         [Fact]

@@ -102,6 +102,9 @@ namespace cxlUnpack.Tests
             Assert.Same(container, entries[1].ContainerEntry);
             entries[1].ExtractToFile(m_Folder.PathOf("readme.txt"));
             Assert.Equal("plain readme text", File.ReadAllText(m_Folder.PathOf("readme.txt")));
+            Assert.Equal("plain readme text", Read(entries[1].Copy()));
+            using (StreamReader reader = new StreamReader(entries[1].OpenReadRaw()))
+                Assert.Equal("plain readme text", reader.ReadToEnd());
         }
 
         [Fact]
@@ -120,6 +123,7 @@ namespace cxlUnpack.Tests
             string packageFileName = m_Folder.Package("evil.pak", ("../x", "outside", true));
 
             Assert.Throws<InvalidDataException>(() => PackageUtility.ExtractPackage(packageFileName, m_Folder.PathOf("out")));
+            Assert.Throws<InvalidDataException>(() => PackageUtility.ExtractToDirectory(packageFileName + "::../x", m_Folder.PathOf("out")));
             Assert.False(File.Exists(m_Folder.PathOf("x")));
 
             Assert.Throws<InvalidDataException>(() => new PackageReader(m_Folder.Write("no.pak", "not a package at all, just text")).ReadHeader());

@@ -61,6 +61,7 @@ namespace cxlUnpack.Tests
             Assert.Equal(new[] { "data/localization/en" }, vfs.GetDirectories("data/localization").Select(directory => directory.FullName));
             Assert.Equal(new[] { "data", "Paks" }, vfs.GetDirectories("").Select(directory => directory.FullName).OrderBy(name => name));
             Assert.Equal("localization", vfs.RootDirectory.Directories.Single(directory => directory.Name == "data").Directories.Single().Name);
+            Assert.True(vfs.GetParentDirectory("real.txt").IsRootDirectory);
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace CitiesXL.Content.Packages
 
 		public static ReadOnlyCollection<PackageEntryInfo> GetPackageEntries(PackageEntryInfo entry)
 		{
-			ReadOnlyCollection<PackageEntryInfo> subEntries = GetPackageEntries(entry.OpenRead());
+			ReadOnlyCollection<PackageEntryInfo> subEntries = GetPackageEntries(entry.OpenRead(), null, false);
 			foreach (PackageEntryInfo subEntry in subEntries)
 				subEntry.ContainerEntry = entry;
 
@@ -82,6 +82,9 @@ namespace CitiesXL.Content.Packages
 								int lengthRequested = Math.Min(buffer.Length, lengthCurrent);
 								int lengthRead = unpackedStream.Read(buffer, 0, lengthRequested);
 
+								if (lengthRead == 0)
+									throw new EndOfStreamException();
+
 								fileStream.Write(buffer, 0, lengthRead);
 
 								lengthCurrent -= lengthRead;
@@ -93,7 +96,7 @@ namespace CitiesXL.Content.Packages
 			}
 		}
 
-		private static string GetOutputFileName(string outputDirectoryName, string entryName)
+		internal static string GetOutputFileName(string outputDirectoryName, string entryName)
 		{
 			string baseDirectoryName = Path.GetFullPath(string.IsNullOrEmpty(outputDirectoryName) ? "." : outputDirectoryName);
 			string fileName = Path.GetFullPath(Path.Combine(baseDirectoryName, entryName));

@@ -63,9 +63,19 @@ namespace Lannevan.IO
 			m_Offset += value;
 		}
 
+		private int ReadBuffer(int length)
+		{
+			int lengthRead = 0;
+			int lengthCurrent;
+			while (lengthRead < length && (lengthCurrent = BaseStream.Read(m_Buffer, lengthRead, length - lengthRead)) > 0)
+				lengthRead += lengthCurrent;
+
+			return lengthRead;
+		}
+
 		public short ReadInt16()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 2) != 2)
+			if (ReadBuffer(2) != 2)
 				throw new EndOfStreamException();
 
 			short value = BitConverter.ToInt16(m_Buffer, 0);
@@ -76,7 +86,7 @@ namespace Lannevan.IO
 
 		public ushort ReadUInt16()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 2) != 2)
+			if (ReadBuffer(2) != 2)
 				throw new EndOfStreamException();
 
 			ushort value = BitConverter.ToUInt16(m_Buffer, 0);
@@ -87,7 +97,7 @@ namespace Lannevan.IO
 
 		public int ReadInt32()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 4) != 4)
+			if (ReadBuffer(4) != 4)
 				throw new EndOfStreamException();
 
 			int value = BitConverter.ToInt32(m_Buffer, 0);
@@ -98,7 +108,7 @@ namespace Lannevan.IO
 
 		public uint ReadUInt32()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 4) != 4)
+			if (ReadBuffer(4) != 4)
 				throw new EndOfStreamException();
 
 			uint value = BitConverter.ToUInt32(m_Buffer, 0);
@@ -109,7 +119,7 @@ namespace Lannevan.IO
 
 		public long ReadInt64()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 8) != 8)
+			if (ReadBuffer(8) != 8)
 				throw new EndOfStreamException();
 
 			long value = BitConverter.ToInt64(m_Buffer, 0);
@@ -120,7 +130,7 @@ namespace Lannevan.IO
 
 		public ulong ReadUInt64()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 8) != 8)
+			if (ReadBuffer(8) != 8)
 				throw new EndOfStreamException();
 
 			ulong value = BitConverter.ToUInt64(m_Buffer, 0);
@@ -131,7 +141,7 @@ namespace Lannevan.IO
 
 		public float ReadSingle()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 4) != 4)
+			if (ReadBuffer(4) != 4)
 				throw new EndOfStreamException();
 
 			float value = BitConverter.ToSingle(m_Buffer, 0);
@@ -142,7 +152,7 @@ namespace Lannevan.IO
 
 		public double ReadDouble()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 8) != 8)
+			if (ReadBuffer(8) != 8)
 				throw new EndOfStreamException();
 
 			double value = BitConverter.ToDouble(m_Buffer, 0);
@@ -153,7 +163,7 @@ namespace Lannevan.IO
 
 		public Guid ReadGuid()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 16) != 16)
+			if (ReadBuffer(16) != 16)
 				throw new EndOfStreamException();
 
 			Guid value = new Guid(m_Buffer);
@@ -174,7 +184,7 @@ namespace Lannevan.IO
 
 		public byte ReadByte()
 		{
-			if (BaseStream.Read(m_Buffer, 0, 1) != 1)
+			if (ReadBuffer(1) != 1)
 				throw new EndOfStreamException();
 
 			byte value = m_Buffer[0];

@@ -90,17 +90,17 @@ namespace CitiesXL.Content.Packages
             info.Version = m_Reader.ReadInt32();
             info.VersionBuild = m_Reader.ReadInt32();
 
-            m_BaseStream.Seek(32, SeekOrigin.Begin);
+            m_BaseStream.Seek(m_BaseStreamPositionAtStart + 32, SeekOrigin.Begin);
 
             int value = m_Reader.ReadInt32();
-            if (value < 0 || value > m_BaseStream.Length) throw new InvalidDataException("Invalid or corrupt file format. Index offset out of range.");
+            if (value < 0 || value > m_BaseStream.Length - m_BaseStreamPositionAtStart) throw new InvalidDataException("Invalid or corrupt file format. Index offset out of range.");
             info.IndexOffset = value;
             value = m_Reader.ReadInt32();
             if (value < 0) throw new InvalidDataException("Invalid or corrupt file format. Entry count out of range.");
             info.EntryCount = value;
 
             value = m_Reader.ReadInt32();
-            info.IndexLength = (int)m_BaseStream.Length - info.IndexOffset;
+            info.IndexLength = (int)(m_BaseStream.Length - m_BaseStreamPositionAtStart) - info.IndexOffset;
             if (info.IndexLength < 0) throw new InvalidDataException("Invalid or corrupt file format. Index length out of range.");
 
             m_PackageInfo = info;
@@ -135,7 +135,7 @@ namespace CitiesXL.Content.Packages
             EnsureHeader();
             EnsureStream();
 
-            m_BaseStream.Seek(this.PackageInfo.IndexOffset, SeekOrigin.Begin);
+            m_BaseStream.Seek(m_BaseStreamPositionAtStart + this.PackageInfo.IndexOffset, SeekOrigin.Begin);
 
             int indexlength = this.PackageInfo.IndexLength;
             byte[] bytes = new byte[indexlength];

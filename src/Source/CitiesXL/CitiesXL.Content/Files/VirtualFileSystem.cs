@@ -275,6 +275,7 @@ namespace CitiesXL.Content.Files
         {
             EnsureInitialized();
 
+            lock (SyncLock)
             {
                 if (!m_HierarchyInitialized)
                 {
@@ -319,8 +320,8 @@ namespace CitiesXL.Content.Files
             EnsureInitialized();
             path = VirtualPath.Normalize(path);
             // Simple asterisk-only filter
-            extension = extension.Replace(".", @"\.");
-            extension = extension.Replace("*", ".*");
+            extension = Regex.Escape(extension);
+            extension = extension.Replace(@"\*", ".*") + "$";
             Regex r = new Regex(extension, RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
             foreach (VirtualFileSystemEntry en in m_EntryTable.Values)
             {

@@ -114,7 +114,7 @@ namespace Lannevan.IO
                     break;
                 case SeekOrigin.End:
                     if (offset > 0) throw new ArgumentOutOfRangeException("offset");
-                    if (Position - offset < 0) throw new ArgumentOutOfRangeException("offset");
+                    if (Length + offset < 0) throw new ArgumentOutOfRangeException("offset");
                     pos = BaseStreamOffset + Length + offset;
                     break;
                 default:

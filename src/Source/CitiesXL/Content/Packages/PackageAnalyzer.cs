@@ -140,6 +140,7 @@ namespace CitiesXL.Content.Packages {
                 offset = packStream.Position;
                 if (reader.Read(hash, 0, 20) != 20) {
                     if (EnableReport) WriteError("Unexpected and of file.");
+                    IsValid = false;
                     return;
                 }
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Hash", ByteUtility.ToString(hash));
@@ -148,6 +149,7 @@ namespace CitiesXL.Content.Packages {
                 packStream.Position = 48;
                 sha1.ComputeHash(packStream);
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}", "Calculated Hash", ByteUtility.ToString(sha1.Hash));
+                if (!ByteUtility.Equals(sha1.Hash, hash) && EnableReport) WriteWarning("Calculated hash and expected hash are not equal.");
                 packStream.Position = 32;
 
                 if (enableTraceAndReport) report.WriteLine("Reading Index Offset ...");
@@ -233,8 +235,9 @@ namespace CitiesXL.Content.Packages {
                         if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
                         return;
-                    } else if (headerValue > maximumEntryLengthArg && EnableReport) {
-                        WriteError("{0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    } else if (headerValue > maximumEntryLengthArg) {
+                        if (EnableReport) WriteError("{0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
                     }
 
                     acronym = "EntryLengthUnpacked";
@@ -264,9 +267,9 @@ namespace CitiesXL.Content.Packages {
                     } else if (headerValue < 48) {
                         if (EnableReport) WriteError("{0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
-                    } else if (headerValue > indexOffset) {
+                    } else if (headerValue >= indexOffset + indexLength) {
                         if (EnableReport) WriteWarning("{0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
-                    } else if (headerValue > indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
+                    } else if (headerValue >= indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
                         WriteWarning("{0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                     }
 
@@ -301,6 +304,11 @@ namespace CitiesXL.Content.Packages {
                     if (headerValue < 0) {
                         if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
                         IsValid = false;
+                        return;
+                    } else if (headerValue == 0 || headerValue > buffer.Length) {
+                        if (EnableReport) WriteError("{0} is out of range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        IsValid = false;
+                        return;
                     }
 
                     acronym = "EntryName";
@@ -311,7 +319,7 @@ namespace CitiesXL.Content.Packages {
                     string entryName = encodingAscii.GetString(buffer, 0, entryNameLength - 1);
                     if (EnableReport) report.WriteLine("- {0,-20}: {1}", acronym, entryName);
 
-                    if (indexOffset != 0 && (options & 1) == 0) {
+                    if (entryOffset != 0 && (options & 1) == 0) {
                         if (enableTraceAndReport) report.WriteLine("Checking Entry Hash ...");
                         packStream.Position = entryOffset;
                         try {

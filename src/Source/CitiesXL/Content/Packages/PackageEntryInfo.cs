@@ -122,10 +122,10 @@ namespace CitiesXL.Content.Packages {
 		}
 
 		public Stream OpenReadRaw(bool leaveOpen) {
-			FileStream fileStream = File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			Stream fileStream = ContainerEntry != null ? ContainerEntry.OpenRead() : File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 			fileStream.Position = Offset;
 
-			return new PartialStream((Stream)fileStream, Length, leaveOpen);
+			return new PartialStream((Stream)fileStream, Length, false);
 		} // OpenReadRaw ()
 
 		public Stream OpenRead() {
@@ -142,18 +142,18 @@ namespace CitiesXL.Content.Packages {
 
 			if (IsCompressed) {
 				stream.Position = Offset + 2;
-				stream = new PartialStream(stream, Length - 2, leaveOpen);
+				stream = new PartialStream(stream, Length - 2, false);
 				stream = new DeflateStream(stream, CompressionMode.Decompress);
 			} else {
 				stream.Position = Offset;
-				stream = new PartialStream(stream, Length, leaveOpen);
+				stream = new PartialStream(stream, Length, false);
 			}
 
 			return stream;
 		} // OpenRead ()
 
 		public void ExtractToDirectory(string directoryName) {
-			ExtractToFile(Path.Combine(directoryName, FullName), Math.Min((int)short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
+			ExtractToFile(PackageUtility.GetOutputFileName(directoryName, FullName), Math.Min((int)short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
 		} // ExtractToDirectory (directoryName)
 
 		public void ExtractToFile(string fileName) {
@@ -210,6 +210,7 @@ namespace CitiesXL.Content.Packages {
 			instance.m_Options = m_Options;
 			instance.m_Ordinal = m_Ordinal;
 			instance.m_PackageFileName = m_PackageFileName;
+			instance.m_ContainerEntry = m_ContainerEntry;
 			return instance;
 		} // Copy ()
 	}

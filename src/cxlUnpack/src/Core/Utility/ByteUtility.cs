@@ -84,7 +84,7 @@ namespace CitiesXL.Content
 
     private static string ToStringCore(byte[] buffer, int startIndex, int length)
     {
-      var stringWriter = new StringWriter(new StringBuilder((length * 3) - 1));
+      var stringWriter = new StringWriter(new StringBuilder(length * 3));
 
 
       for( int i = startIndex ; i < (startIndex + length) ; i++ )
