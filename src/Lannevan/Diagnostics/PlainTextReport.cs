@@ -82,7 +82,7 @@ namespace Lannevan.Diagnostics
 			return Writer.ToString();
 		}
 		
-		public void WriteIdentation()
+		public void WriteIndentation()
 		{
 			for (int i = 0; i < IndentationLevel; i++)
 			{
@@ -115,7 +115,7 @@ namespace Lannevan.Diagnostics
 					if (indentOnFirstLine || (!indentOnFirstLine && index != 0))
 					{
 						if (indentation == null)
-							WriteIdentation();
+							WriteIndentation();
 						else
 							Writer.Write(indentation);
 					}
@@ -139,7 +139,7 @@ namespace Lannevan.Diagnostics
 					if (indentOnFirstLine || (!indentOnFirstLine && index != 0))
 					{
 						if (indentation == null)
-							WriteIdentation();
+							WriteIndentation();
 						else
 							Writer.Write(indentation);
 					}

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 namespace CitiesXL.Content.Files
 {
-    public class VirtualFileSystemEntryDirectionary : System.Collections.ObjectModel.KeyedCollection<string, VirtualFileSystemEntry>
+    public class VirtualFileSystemEntryDictionary : System.Collections.ObjectModel.KeyedCollection<string, VirtualFileSystemEntry>
     {
-        public VirtualFileSystemEntryDirectionary()
+        public VirtualFileSystemEntryDictionary()
             : base(StringComparer.CurrentCultureIgnoreCase)
         {
 
