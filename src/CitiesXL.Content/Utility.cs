@@ -16,13 +16,13 @@ namespace CitiesXL.Content
 			if (!InstallationDataInitialized)
 			{
 				m_InstallationDirectoryName = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "HD_PATH", null);
-				string guidString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL_GUID", "GUID", null);
+				string valueString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL_GUID", "GUID", null);
 
 				Guid guid;
 
 				try
 				{
-					guid = new Guid(guidString);
+					guid = new Guid(valueString);
 					m_InstallationId = guid;
 				}
 				catch
@@ -30,17 +30,17 @@ namespace CitiesXL.Content
 					m_InstallationId = null;
 				}
 
-				guidString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "LANGUAGE", null);
+				valueString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "LANGUAGE", null);
 				int intValue;
 
-				if (guidString != null && int.TryParse(guidString, out intValue))
+				if (valueString != null && int.TryParse(valueString, out intValue))
 					m_InstallationLanguage = intValue;
 				else
 					m_InstallationLanguage = null;
 
-				guidString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "SELECTED_LANGUAGE", null);
+				valueString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "SELECTED_LANGUAGE", null);
 				
-				if (guidString != null && int.TryParse(guidString, out intValue))
+				if (valueString != null && int.TryParse(valueString, out intValue))
 					m_InstallationLanguageSelected = intValue;
 				else
 					m_InstallationLanguageSelected = null;

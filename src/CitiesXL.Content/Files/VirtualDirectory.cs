@@ -23,19 +23,19 @@ namespace CitiesXL.Content.Files
 		static private IList<VirtualDirectory> Fill(IEnumerable<VirtualDirectory> directories)
 		{
 			IList<VirtualDirectory> directoryList = directories as IList<VirtualDirectory>;
-			List<VirtualDirectory> directoryList2;
+			List<VirtualDirectory> directoryListCopy;
 			
 			if (directoryList != null)
-				directoryList2 = new List<VirtualDirectory>(directoryList.Count);
+				directoryListCopy = new List<VirtualDirectory>(directoryList.Count);
 			else
-				directoryList2 = new List<VirtualDirectory>();
+				directoryListCopy = new List<VirtualDirectory>();
 
 			foreach (VirtualDirectory directory in directories)
 			{
-				directoryList2.Add(directory);
+				directoryListCopy.Add(directory);
 			}
 
-			return directoryList2;
+			return directoryListCopy;
 		}
 	}
 	

@@ -81,7 +81,7 @@ namespace CitiesXL.Content.Files
 
     public void SaveTo(string fileName)
     {
-      using( Stream s1 = OpenRead() )
+      using( Stream sourceStream = OpenRead() )
       {
         using( var stream = File.Create(fileName) )
         {
@@ -90,7 +90,7 @@ namespace CitiesXL.Content.Files
 
           while( true )
           {
-            int bytesRead = s1.Read(buffer, 0, buffer.Length);
+            int bytesRead = sourceStream.Read(buffer, 0, buffer.Length);
 
 
             if( bytesRead == 0 ) { break; }

@@ -79,7 +79,7 @@ namespace CitiesXL.Content.Packages {
 
                 SHA1Managed sha1 = new SHA1Managed();
                 BinaryReader reader = new BinaryReader(packStream);
-                Encoding encodingAscii = Encoding.GetEncoding("Windows-1252");
+                Encoding encodingWindows1252 = Encoding.GetEncoding("Windows-1252");
                 byte[] buffer = new byte[0x8000];
                 byte[] hash = new byte[20];
 
@@ -167,157 +167,157 @@ namespace CitiesXL.Content.Packages {
                     return;
                 }
 
-                string acronym = "EntryCount";
-                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                string fieldName = "EntryCount";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
                 offset = packStream.Position;
                 headerValue = reader.ReadInt32();
                 Int32 entryCount = headerValue;
-                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", fieldName, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue > packStream.Length) {
-                    if (EnableReport) WriteError("{0} is invalid. Offset + Length is behind end of file. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is invalid. Offset + Length is behind end of file. Value: {2:X8} {2}, Offset: {1}", fieldName, offset, headerValue);
                     IsValid = false;
                     return;
                 }
 
-                acronym = "IndexLength";
-                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                fieldName = "IndexLength";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
                 offset = packStream.Position;
                 headerValue = reader.ReadInt32();
                 Int32 indexLength = headerValue;
-                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", fieldName, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue != 0 && EnableReport) {
-                    report.WriteLine("Info: {0} contains non-zero value. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    report.WriteLine("Info: {0} contains non-zero value. Value: {2:X8} {2}, Offset: {1}", fieldName, offset, headerValue);
                 }
 
-                acronym = "Unknown Int32";
-                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
+                fieldName = "Unknown Int32";
+                if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
                 offset = packStream.Position;
                 headerValue = reader.ReadInt32();
-                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                 if (headerValue < 0) {
-                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", acronym, offset, headerValue);
+                    if (EnableReport) WriteError("{0} is negative. Value: {2:X8} {2}, Offset: {1}", fieldName, offset, headerValue);
                     IsValid = false;
                     return;
                 } else if (headerValue != 0 && EnableReport) {
-                    WriteWarning("{0} is unexpected. Value: {2:X8} {2}, Expected Value: {3}, Offset: {1}", acronym, offset, headerValue, 0);
+                    WriteWarning("{0} is unexpected. Value: {2:X8} {2}, Expected Value: {3}, Offset: {1}", fieldName, offset, headerValue, 0);
                 }
 
                 if (indexLength == 0) indexLength = (int)packStream.Length - indexOffset;
-                long maximumEntryLengthArg = packStream.Length - 48 - indexLength;
+                long maximumEntryLength = packStream.Length - 48 - indexLength;
 
                 if (enableTraceAndReport) report.WriteLine("Reading Index ...");
                 packStream.Position = indexOffset;
-                byte[] buffer2 = new byte[indexLength];
-                packStream.Read(buffer2, 0, indexLength);
+                byte[] indexData = new byte[indexLength];
+                packStream.Read(indexData, 0, indexLength);
                 if (enableTraceAndReport) report.WriteLine("Decrypting ...");
-                RC4.ProcessBytes(buffer2, PackageUtility.DefaultEncryptionKey);
-                MemoryStream indexStream = new MemoryStream(buffer2);
+                RC4.ProcessBytes(indexData, PackageUtility.DefaultEncryptionKey);
+                MemoryStream indexStream = new MemoryStream(indexData);
                 BinaryReader indexReader = new BinaryReader(indexStream);
                 for (int entryIndex = 0; entryIndex < entryCount; entryIndex++) {
                     if (enableTraceAndReport) report.WriteLine("Reading Entry {0} of {1} ...", entryIndex + 1, entryCount);
 
-                    acronym = "EntryLength";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    long indexOffset2 = indexStream.Position;
+                    fieldName = "EntryLength";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    long indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
                     Int32 entryLength = headerValue;
-                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                         return;
-                    } else if (headerValue > maximumEntryLengthArg) {
-                        if (EnableReport) WriteError("{0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    } else if (headerValue > maximumEntryLength) {
+                        if (EnableReport) WriteError("{0} has impossible high value. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                     }
 
-                    acronym = "EntryLengthUnpacked";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "EntryLengthUnpacked";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
-                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                         return;
                     }
 
-                    acronym = "EntryOffset";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "EntryOffset";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
                     Int32 entryOffset = headerValue;
-                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                     } else if (headerValue == 0) {
-                        if (EnableReport) report.WriteLine("Info: {0} is zero. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) report.WriteLine("Info: {0} is zero. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                     } else if (headerValue < 48) {
-                        if (EnableReport) WriteError("{0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} has an impossible value outside data range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                     } else if (headerValue >= indexOffset + indexLength) {
-                        if (EnableReport) WriteWarning("{0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteWarning("{0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                     } else if (headerValue >= indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
-                        WriteWarning("{0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        WriteWarning("{0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                     }
 
-                    acronym = "Entry Hash";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "Entry Hash";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     if (indexReader.Read(hash, 0, 20) != 20) {
                         if (EnableReport) WriteError("Unexpected and of file.");
                         IsValid = false;
                         return;
                     }
-                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", acronym, ByteUtility.ToString(hash));
+                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", fieldName, ByteUtility.ToString(hash));
 
-                    acronym = "EntryFlags";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "EntryFlags";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
                     Int32 options = headerValue;
-                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
-                    if ((headerValue & ~257) != 0 && EnableReport) WriteWarning("{0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
+                    if ((headerValue & ~257) != 0 && EnableReport) WriteWarning("{0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                     if (entryOffset == 0 && (options & 1) == 0 && EnableReport) WriteWarning("Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
 
-                    acronym = "EntryNameLength";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "EntryNameLength";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
                     Int32 entryNameLength = headerValue;
-                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", acronym, headerValue);
+                    if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
                     if (headerValue < 0) {
-                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is negative. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                         return;
                     } else if (headerValue == 0 || headerValue > buffer.Length) {
-                        if (EnableReport) WriteError("{0} is out of range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", acronym, offset, indexOffset2, headerValue);
+                        if (EnableReport) WriteError("{0} is out of range. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                         IsValid = false;
                         return;
                     }
 
-                    acronym = "EntryName";
-                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", acronym);
-                    indexOffset2 = indexStream.Position;
+                    fieldName = "EntryName";
+                    if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
+                    indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     indexReader.Read(buffer, 0, entryNameLength);
-                    string entryName = encodingAscii.GetString(buffer, 0, entryNameLength - 1);
-                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", acronym, entryName);
+                    string entryName = encodingWindows1252.GetString(buffer, 0, entryNameLength - 1);
+                    if (EnableReport) report.WriteLine("- {0,-20}: {1}", fieldName, entryName);
 
                     if (entryOffset != 0 && (options & 1) == 0) {
                         if (enableTraceAndReport) report.WriteLine("Checking Entry Hash ...");

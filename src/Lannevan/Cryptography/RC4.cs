@@ -78,20 +78,20 @@ namespace Lannevan.Cryptography
                 throw new InvalidOperationException("Key is not set.");
             m_KeyState = new byte[256];
             byte[] key = new byte[256];
-            int num = 0;
-            int num2 = 0;
+            int i = 0;
+            int j = 0;
             int length = m_Key.Length;
-            for (num = 0; num < 0x100; num++)
+            for (i = 0; i < 0x100; i++)
             {
-                m_KeyState[num] = (byte)num;
-                key[num] = m_Key[num % length];
+                m_KeyState[i] = (byte)i;
+                key[i] = m_Key[i % length];
             }
-            for (num = 0; num < 0x100; num++)
+            for (i = 0; i < 0x100; i++)
             {
-                num2 = ((num2 + m_KeyState[num]) + key[num]) % 0x100;
-                byte num4 = m_KeyState[num];
-                m_KeyState[num] = m_KeyState[num2];
-                m_KeyState[num2] = num4;
+                j = ((j + m_KeyState[i]) + key[i]) % 0x100;
+                byte temp = m_KeyState[i];
+                m_KeyState[i] = m_KeyState[j];
+                m_KeyState[j] = temp;
             }
             m_I = 0;
             m_J = 0;
@@ -99,15 +99,15 @@ namespace Lannevan.Cryptography
 
         public void Process(byte[] buffer, int offset, int count)
         {
-            for (int i = offset + count, j = offset; j < i; j++)
+            for (int end = offset + count, index = offset; index < end; index++)
             {
                 m_I = (m_I + 1) % 0x100;
                 m_J = (m_J + m_KeyState[m_I]) % 0x100;
-                int num4 = m_KeyState[m_I];
+                int temp = m_KeyState[m_I];
                 m_KeyState[m_I] = m_KeyState[m_J];
-                m_KeyState[m_J] = (byte)num4;
-                num4 = (m_KeyState[m_I] + m_KeyState[m_J]) % 0x100;
-                buffer[j] ^= m_KeyState[num4];
+                m_KeyState[m_J] = (byte)temp;
+                temp = (m_KeyState[m_I] + m_KeyState[m_J]) % 0x100;
+                buffer[index] ^= m_KeyState[temp];
             }
         }
     }
@@ -128,13 +128,13 @@ namespace Lannevan.Cryptography
             byte[] T = new byte[256];
             int i, j;
 
-            int KeyLen = key.Length;
+            int keyLength = key.Length;
 
             // S and T are derived from key
             for (i = 0; i < 256; i++)
             {
                 S[i] = (byte)i;
-                T[i] = key[i % KeyLen];
+                T[i] = key[i % keyLength];
             }
 
             j = 0;
