@@ -18,12 +18,9 @@ namespace CitiesXL.Content
 				m_InstallationDirectoryName = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL", "HD_PATH", null);
 				string valueString = (string)Registry.GetValue(RegistryBasePath + "\\" + @"Cities XL_GUID", "GUID", null);
 
-				Guid guid;
-
 				try
 				{
-					guid = new Guid(valueString);
-					m_InstallationId = guid;
+					m_InstallationId = new Guid(valueString);
 				}
 				catch
 				{

@@ -107,7 +107,7 @@ namespace CitiesXL.Content.Files
         [SuppressMessage("Microsoft.Design", "CA1005:AvoidExcessiveParametersOnGenericTypes")]
         private List<VirtualFileSystemEntry> List
         {
-            get { return (List<VirtualFileSystemEntry>)(object)Items; }
+            get { return (List<VirtualFileSystemEntry>)Items; }
         }
         #endregion
         #region Capacity

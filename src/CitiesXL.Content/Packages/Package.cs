@@ -304,8 +304,7 @@ namespace CitiesXL.Content.Packages
                                 {
                                     WriteCompressed(fileStreamTemp, stream, buffer);
 
-                                    int sizeUnpacked = (int)stream.Length;
-                                    entry.LengthUnpacked = sizeUnpacked;
+                                    entry.LengthUnpacked = (int)stream.Length;
 
                                     entry.Length = (int)(fileStreamTemp.Position - entry.Offset);
                                 }
@@ -369,7 +368,7 @@ namespace CitiesXL.Content.Packages
 
                     using (MemoryStream indexStream = new MemoryStream())
                     {
-                        Encoding iso88591 = System.Text.Encoding.GetEncoding("ISO-8859-1");
+                        Encoding iso88591 = Encoding.GetEncoding("ISO-8859-1");
 
                         BinaryWriter indexWriter = new BinaryWriter(indexStream);
                         foreach (PackageEntry entry in sortedEntries)

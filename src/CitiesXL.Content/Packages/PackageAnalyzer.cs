@@ -59,10 +59,10 @@ namespace CitiesXL.Content.Packages {
         private TextWriter m_ReportOutput;
 
         public void Run() {
-            if (String.IsNullOrEmpty(PackageFileName)) throw new System.InvalidOperationException("PackageFileName property is not set.");
-            System.IO.FileInfo packFile = new System.IO.FileInfo(PackageFileName);
-            if (!packFile.Exists) throw new System.IO.FileNotFoundException("PackageFileName cannot be found.", PackageFileName);
-            if (ReportOutput == null) ReportOutput = new System.IO.StringWriter();
+            if (String.IsNullOrEmpty(PackageFileName)) throw new InvalidOperationException("PackageFileName property is not set.");
+            FileInfo packFile = new FileInfo(PackageFileName);
+            if (!packFile.Exists) throw new FileNotFoundException("PackageFileName cannot be found.", PackageFileName);
+            if (ReportOutput == null) ReportOutput = new StringWriter();
             TextWriter report = ReportOutput;
 
             bool enableTraceAndReport = EnableTrace && EnableReport;
@@ -325,13 +325,13 @@ namespace CitiesXL.Content.Packages {
                         try {
                             if ((options & 256) != 0) {
                                 packStream.Position += 2;
-                                using (PartialStream partialStream = new PartialStream((Stream)packStream, entryLength)) {
-                                    using (DeflateStream deflateStream = new DeflateStream((Stream)partialStream, CompressionMode.Decompress)) {
+                                using (PartialStream partialStream = new PartialStream(packStream, entryLength)) {
+                                    using (DeflateStream deflateStream = new DeflateStream(partialStream, CompressionMode.Decompress)) {
                                         sha1.ComputeHash(deflateStream);
                                     }
                                 }
                             } else {
-                                using (PartialStream partialStream = new PartialStream((Stream)packStream, entryLength)) {
+                                using (PartialStream partialStream = new PartialStream(packStream, entryLength)) {
                                     sha1.ComputeHash(partialStream);
                                 }
                             }

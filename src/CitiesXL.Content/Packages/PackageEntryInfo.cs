@@ -125,7 +125,7 @@ namespace CitiesXL.Content.Packages {
 			Stream fileStream = ContainerEntry != null ? ContainerEntry.OpenRead() : File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 			fileStream.Position = Offset;
 
-			return new PartialStream((Stream)fileStream, Length, false);
+			return new PartialStream(fileStream, Length, false);
 		} // OpenReadRaw ()
 
 		public Stream OpenRead() {
@@ -153,11 +153,11 @@ namespace CitiesXL.Content.Packages {
 		} // OpenRead ()
 
 		public void ExtractToDirectory(string directoryName) {
-			ExtractToFile(PackageUtility.GetOutputFileName(directoryName, FullName), Math.Min((int)short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
+			ExtractToFile(PackageUtility.GetOutputFileName(directoryName, FullName), Math.Min(short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
 		} // ExtractToDirectory (directoryName)
 
 		public void ExtractToFile(string fileName) {
-			ExtractToFile(fileName, Math.Min((int)short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
+			ExtractToFile(fileName, Math.Min(short.MaxValue + 1, Math.Max(1024, LengthUnpacked)));
 		} // ExtractToFile (fileName)
 
 		public void ExtractToFile(string fileName, int bufferSize) {

@@ -171,13 +171,11 @@ namespace CitiesXL.Content.Packages
                 info.Offset = rIndex.ReadInt32();
                 indexbytesused += 4;
 
-                byte[] hash = rIndex.ReadBytes(20);
-                info.HashBytes = hash; 
+                info.HashBytes = rIndex.ReadBytes(20);
                 indexbytesused += 20;
 
-                int options = rIndex.ReadInt32();
+                info.Options = (PackageEntryOptions)rIndex.ReadInt32();
                 indexbytesused += 4;
-                info.Options = (PackageEntryOptions)options;
 
                 int namelength = rIndex.ReadInt32();
                 indexbytesused += 4;

@@ -20,28 +20,23 @@ namespace Lannevan.Diagnostics {
 		}
 
 		public override void Write(char value) {
-			string category = Category;
-			Debug.Write(value.ToString(), category);
+			Debug.Write(value.ToString(), Category);
 		}
 
 		public override void Write(string value) {
-			string category = Category;
-			Debug.Write(value, category);
+			Debug.Write(value, Category);
 		}
 
 		public override void WriteLine(string value) {
-			string category = Category;
-			Debug.WriteLine(value, category);
+			Debug.WriteLine(value, Category);
 		}
 
 		public override void WriteLine(string format, params object[] arg) {
-			string category = Category;
-			Debug.WriteLine(string.Format(format, arg), category);
+			Debug.WriteLine(string.Format(format, arg), Category);
 		}
 
 		public override void WriteLine() {
-			string category = Category;
-			Debug.WriteLine(string.Empty, category);
+			Debug.WriteLine(string.Empty, Category);
 		}
 	}
 }

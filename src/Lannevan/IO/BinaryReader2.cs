@@ -169,8 +169,6 @@ namespace Lannevan.IO
 			Guid value = new Guid(m_Buffer);
 			IncrementOffset(16);
 
-			m_Buffer[0] = 12;
-
 			return value;
 		}
 
