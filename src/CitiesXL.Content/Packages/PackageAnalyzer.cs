@@ -86,8 +86,8 @@ namespace CitiesXL.Content.Packages {
                 if (enableTraceAndReport) report.WriteLine("Checking Header ...");
                 Int32 headerValue = reader.ReadInt32();
                 if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8}", "Header", headerValue);
-                if (headerValue != 0x4B50434D) {
-                    if (EnableReport) report.WriteLine("Invalid file header detected. Value: {0:X8}, Expected Value: {1:X8}", headerValue, 0x4B50434D);
+                if (headerValue != PackageUtility.MagicNumber) {
+                    if (EnableReport) report.WriteLine("Invalid file header detected. Value: {0:X8}, Expected Value: {1:X8}", headerValue, PackageUtility.MagicNumber);
                     IsValid = false;
                     return;
                 }
@@ -96,8 +96,8 @@ namespace CitiesXL.Content.Packages {
                 long offset = packStream.Position;
                 Int16 value = reader.ReadInt16();
                 if (EnableReport) report.WriteLine("- {0,-20}: {1}, 0x{1:X4}", "Major", value);
-                if (value != 3) {
-                    if (EnableReport) WriteWarning("Unexpected value found for major version. Value: {0}, Expected Value: {1}, Offset: {2}", value, 3, offset);
+                if (value != PackageUtility.DefaultPackageVersion) {
+                    if (EnableReport) WriteWarning("Unexpected value found for major version. Value: {0}, Expected Value: {1}, Offset: {2}", value, PackageUtility.DefaultPackageVersion, offset);
                 } else if (value < 0) {
                     if (EnableReport) WriteWarning("Unexpected negative value found for major version. Value: {0}, Offset: {1}", value, offset);
                 } else if (value > 100 && EnableReport) {
@@ -289,10 +289,10 @@ namespace CitiesXL.Content.Packages {
                     indexPosition = indexStream.Position;
                     offset = indexOffset + indexStream.Position;
                     headerValue = indexReader.ReadInt32();
-                    Int32 options = headerValue;
+                    PackageEntryOptions options = (PackageEntryOptions)headerValue;
                     if (EnableReport) report.WriteLine("- {0,-20}: 0x{1:X8} = {1}", fieldName, headerValue);
-                    if ((headerValue & ~257) != 0 && EnableReport) WriteWarning("{0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
-                    if (entryOffset == 0 && (options & 1) == 0 && EnableReport) WriteWarning("Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
+                    if ((options & ~(PackageEntryOptions.UnknownOption_0x1 | PackageEntryOptions.Compressed)) != 0 && EnableReport) WriteWarning("{0} contains unknown options. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
+                    if (entryOffset == 0 && (options & PackageEntryOptions.UnknownOption_0x1) == 0 && EnableReport) WriteWarning("Unexpected combination of values detected. EntryOffset is set to zero but Option 0x01 is not set.");
 
                     fieldName = "EntryNameLength";
                     if (enableTraceAndReport) report.WriteLine("Reading {0} ...", fieldName);
@@ -319,11 +319,11 @@ namespace CitiesXL.Content.Packages {
                     string entryName = encodingWindows1252.GetString(buffer, 0, entryNameLength - 1);
                     if (EnableReport) report.WriteLine("- {0,-20}: {1}", fieldName, entryName);
 
-                    if (entryOffset != 0 && (options & 1) == 0) {
+                    if (entryOffset != 0 && (options & PackageEntryOptions.UnknownOption_0x1) == 0) {
                         if (enableTraceAndReport) report.WriteLine("Checking Entry Hash ...");
                         packStream.Position = entryOffset;
                         try {
-                            if ((options & 256) != 0) {
+                            if ((options & PackageEntryOptions.Compressed) != 0) {
                                 packStream.Position += 2;
                                 using (PartialStream partialStream = new PartialStream(packStream, entryLength)) {
                                     using (DeflateStream deflateStream = new DeflateStream(partialStream, CompressionMode.Decompress)) {
