@@ -122,7 +122,7 @@ namespace CitiesXL.Content.Packages {
 		}
 
 		public Stream OpenReadRaw(bool leaveOpen) {
-			Stream fileStream = ContainerEntry != null ? ContainerEntry.OpenRead() : File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			Stream fileStream = OpenContainerStream();
 			fileStream.Position = Offset;
 
 			return new PartialStream(fileStream, Length, false);
@@ -132,13 +132,16 @@ namespace CitiesXL.Content.Packages {
 			return OpenRead(false);
 		} // OpenRead ()
 
-		public Stream OpenRead(bool leaveOpen) {
-			Stream stream;
+		private Stream OpenContainerStream() {
 			if (ContainerEntry != null) {
-				stream = ContainerEntry.OpenRead();
+				return ContainerEntry.OpenRead();
 			} else {
-				stream = File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+				return File.Open(PackageFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 			}
+		} // OpenContainerStream ()
+
+		public Stream OpenRead(bool leaveOpen) {
+			Stream stream = OpenContainerStream();
 
 			if (IsCompressed) {
 				stream.Position = Offset + 2;
