@@ -269,7 +269,7 @@ namespace CitiesXL.Content.Packages {
                         IsValid = false;
                     } else if (headerValue >= indexOffset + indexLength) {
                         if (EnableReport) WriteWarning("{0} has a value behind index. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
-                    } else if (headerValue >= indexOffset && headerValue < indexOffset + indexLength && EnableReport) {
+                    } else if (headerValue >= indexOffset && EnableReport) {
                         WriteWarning("{0} has a value within index data. Value: {3:X8} {3}, Offset: {1}, OffsetIndex: {2}", fieldName, offset, indexPosition, headerValue);
                     }
 
